@@ -11,8 +11,8 @@ using Properties = HikvisionMonitor.Properties;
 namespace EMVideoMonitor.HikVision
 {
     /// <summary>
-    /// Retry state shared by the connect task and later StartShowVideo calls. IsTryOver is true
-    /// while no retry loop runs, and TryTime counts login attempts up to 5.
+    /// Retry state shared by the connect task and later StartShowVideo calls. IsTryOver is false
+    /// from StartShowVideo until its retry loop ends, and TryTime counts login attempts up to 5.
     /// </summary>
     class TryConnect
     {
@@ -76,7 +76,7 @@ namespace EMVideoMonitor.HikVision
             if (form.ShowDialog() == DialogResult.OK)
             {
                 isSwitchRes = true; //标志启用
-                if (m_lRealHandle != -1)
+                if (m_lUserID != -1)
                 {
                     // Stop and log out before reconnecting. The two-second sleep blocks the UI
                     // thread, then the panel is painted white.
@@ -253,19 +253,19 @@ namespace EMVideoMonitor.HikVision
             TipLabel.Text = Properties.Resources.正在连接摄像头;
             lock (tryConnect)
             {
-                // A retry loop is already running. Zeroing its counter gives it five fresh
+                // A retry loop is already started. Zeroing its counter gives it five fresh
                 // attempts instead of starting a second task.
                 if (!tryConnect.IsTryOver)
                 {
                     tryConnect.TryTime = 0;
                     return;
                 }
+                tryConnect.IsTryOver = false;
             }
             task = new Task(() =>
             {
                 lock (tryConnect)
                 {
-                    tryConnect.IsTryOver = false;
                     tryConnect.TryTime = 0;
                 }
 
