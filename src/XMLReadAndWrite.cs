@@ -39,10 +39,9 @@ namespace EMVideoMonitor
         {
             T t;
             XmlSerializer xs = new XmlSerializer(typeof(T));
-            Encoding encoding = Encoding.Unicode;
             using (FileStream fileStream = new FileStream(filePath, FileMode.Open))
             {
-                using (StreamReader streamReader = new StreamReader(fileStream, encoding))
+                using (StreamReader streamReader = new StreamReader(fileStream, Encoding.Unicode))
                 {
                     // Deserialize reads the raw base stream, so the text encoding comes from the
                     // file itself, not from the reader's setting. A missing file throws from

@@ -143,11 +143,9 @@ namespace EMVideoMonitor.HikVision
                 IntPtr lpComm = Marshal.AllocHGlobal(Marshal.SizeOf(comm));
 
                 Marshal.StructureToPtr(comm, lpComm, false);
-                UInt32 dwComm = (UInt32)Marshal.SizeOf(comm);
-
                 UInt32 getReturnBytes = 0;
 
-                if (!PreviewDemo.CHCNetSDK.NET_DVR_GetDVRConfig(m_lUserID, PreviewDemo.CHCNetSDK.NET_DVR_GET_COMPRESSCFG_V30, 1, lpComm, dwComm, ref getReturnBytes))
+                if (!PreviewDemo.CHCNetSDK.NET_DVR_GetDVRConfig(m_lUserID, PreviewDemo.CHCNetSDK.NET_DVR_GET_COMPRESSCFG_V30, 1, lpComm, (uint)Marshal.SizeOf(comm), ref getReturnBytes))
                 {
                     Marshal.FreeHGlobal(lpComm);
                 }
@@ -180,7 +178,7 @@ namespace EMVideoMonitor.HikVision
                             // The dialog is shown only for error code 11 during a switch requested
                             // from the settings dialog, and the flag is cleared so it appears
                             // once.
-                            if (PreviewDemo.CHCNetSDK.NET_DVR_GetLastError().ToString() == 11.ToString() && isSwitchRes)
+                            if (PreviewDemo.CHCNetSDK.NET_DVR_GetLastError() == 11 && isSwitchRes)
                             {
                                 MessageBox.Show(Properties.Resources.当前设备不支持该分辨率, Properties.Resources.提示);
                                 isSwitchRes = false;
@@ -201,7 +199,7 @@ namespace EMVideoMonitor.HikVision
             previewInfo.dwStreamType = (UInt32)PreviewDemo.CHCNetSDK.STREAMTYPE.MAIN_STREAM;  // * 0- 主码流，1-子码流，2-码流3，... ;串流获取视频
             previewInfo.dwLinkMode = (UInt32)PreviewDemo.CHCNetSDK.CONNECT_STREAM_TYPE.TCP;    //UDP，MCAST，TCP --> 0- TCP方式，1- UDP方式，2- 多播方式，3- RTP方式，RTP/RTSP，RTP/HTTP
             previewInfo.bBlocked = false;
-            previewInfo.dwDisplayBufNum = (UInt32)1;
+            previewInfo.dwDisplayBufNum = 1;
             previewInfo.byProtoType = 0;   //Private, RTP, -----   应用层取流协议：0－私有协议，1－RTSP协议
             previewInfo.byPreviewMode = 0;       //对应枚举类需要加上nChannle参数设置为默认通道
 
