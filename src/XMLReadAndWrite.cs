@@ -12,10 +12,10 @@ namespace EMVideoMonitor
         public static void WriteXMLFile(string filePath, T xmlObject)
         {
             // The parent folder is created first so saving into a new directory does not fail.
-            DirectoryInfo fatherDirecty = Directory.GetParent(filePath);
-            if (!Directory.Exists(fatherDirecty.FullName))
+            DirectoryInfo fatherDirectory = Directory.GetParent(filePath);
+            if (!Directory.Exists(fatherDirectory.FullName))
             {
-                Directory.CreateDirectory(fatherDirecty.FullName);
+                Directory.CreateDirectory(fatherDirectory.FullName);
             }
 
             XmlSerializerNamespaces ns = new XmlSerializerNamespaces();

@@ -99,17 +99,17 @@ namespace PreviewDemo
                 // Line: address port user password current-resolution supported-resolutions(a,b,...)
                 foreach (string line in File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cameras.txt")))
                 {
-                    string[] f = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-                    if (f.Length < 6 || f[0] + ":" + f[1] != address)
+                    string[] fields = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                    if (fields.Length < 6 || fields[0] + ":" + fields[1] != address)
                     {
                         continue;
                     }
-                    if (f[2] != Text(pLoginInfo.sUserName) || f[3] != Text(pLoginInfo.sPassword))
+                    if (fields[2] != Text(pLoginInfo.sUserName) || fields[3] != Text(pLoginInfo.sPassword))
                     {
                         lastError = 1;
                         return Answer("NET_DVR_Login_V40", address, -1);
                     }
-                    Camera camera = new Camera { Resolution = byte.Parse(f[4]), Supported = f[5].Split(',') };
+                    Camera camera = new Camera { Resolution = byte.Parse(fields[4]), Supported = fields[5].Split(',') };
                     if (Cameras.ContainsKey(address))
                     {
                         camera.Resolution = Cameras[address].Resolution;
